@@ -2,7 +2,6 @@
 // Written from this project's callers: only the operations and fields they use. Each operation is
 // a real SOAP document/literal call in namespace urn:vim25 to the service's Url.
 using System.Web.Services;
-using System.Web.Services.Description;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 
@@ -12,32 +11,32 @@ namespace VimApi
     [XmlInclude(typeof(ManagedObjectReference))]
     public class VimService : SoapHttpClientProtocol
     {
-        [SoapDocumentMethod("urn:vim25/RetrieveServiceContent", RequestNamespace = "urn:vim25", ResponseNamespace = "urn:vim25", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod]
         [return: XmlElement("returnval")]
         public ServiceContent RetrieveServiceContent(ManagedObjectReference _this)
         {
             return (ServiceContent)Invoke("RetrieveServiceContent", new object[] { _this })[0];
         }
 
-        [SoapDocumentMethod("urn:vim25/Login", RequestNamespace = "urn:vim25", ResponseNamespace = "urn:vim25", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod]
         public void Login(ManagedObjectReference _this, string userName, string password, string locale)
         {
             Invoke("Login", new object[] { _this, userName, password, locale });
         }
 
-        [SoapDocumentMethod("urn:vim25/Logout", RequestNamespace = "urn:vim25", ResponseNamespace = "urn:vim25", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod]
         public void Logout(ManagedObjectReference _this)
         {
             Invoke("Logout", new object[] { _this });
         }
 
-        [SoapDocumentMethod("urn:vim25/UpdateConfig", RequestNamespace = "urn:vim25", ResponseNamespace = "urn:vim25", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod]
         public void UpdateConfig(ManagedObjectReference _this, string name, ResourceConfigSpec config)
         {
             Invoke("UpdateConfig", new object[] { _this, name, config });
         }
 
-        [SoapDocumentMethod("urn:vim25/RetrieveProperties", RequestNamespace = "urn:vim25", ResponseNamespace = "urn:vim25", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod]
         [return: XmlElement("returnval")]
         public ObjectContent[] RetrieveProperties(ManagedObjectReference _this, [XmlElement("specSet")] PropertyFilterSpec[] specSet)
         {
