@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -51,6 +52,7 @@ public class ServiceTests
     {
         string log = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         ProcessStartInfo start = new ProcessStartInfo("mono", "/usr/lib/mono/4.5/installutil.exe ResourcePoolService.exe");
+        start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
         start.UseShellExecute = false;
         start.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + log;
         using (Process installer = Process.Start(start))
