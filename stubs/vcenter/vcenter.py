@@ -75,10 +75,10 @@ class Handler(http.server.BaseHTTPRequestHandler):
                     raise Fault('The object has already been deleted or has not been completely created.')
                 pool.set('name', call.findtext('v:name', None, NS))
                 for part in ('cpuAllocation', 'memoryAllocation'):
-                    sent = call.find('v:config/v:' + part, NS)
-                    pool.find(part).set('level', sent.findtext('v:shares/v:level', None, NS))
-                    pool.find(part).set('shares', sent.findtext('v:shares/v:shares', None, NS))
-                    pool.find(part).set('expandableReservation', sent.findtext('v:expandableReservation', None, NS))
+                    sent, kept = call.find('v:config/v:' + part, NS), pool.find(part)
+                    kept.set('level', sent.findtext('v:shares/v:level', None, NS))
+                    kept.set('shares', sent.findtext('v:shares/v:shares', None, NS))
+                    kept.set('expandableReservation', sent.findtext('v:expandableReservation', None, NS))
                 tree.write(inventory, encoding='unicode')
                 result = ''
             else:
