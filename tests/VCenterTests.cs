@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -108,5 +109,20 @@ public class VCenterTests
             .SelectMany(pool => new[] { (string)pool.Attribute("name"), (string)pool.Attribute("id"), (string)pool.Attribute("parent") }).ToArray();
         Assert.Equal(pools, Schedule("ResourcePool"));
         Assert.Empty(Schedule("VirtualMachine"));
+    }
+
+    [Fact]
+    public void CollectorConnectsAgainAfterAFailedLogout()
+    {
+        Type type = Type.GetType("ResourcePoolScheduler.Collector, ResourcePoolScheduler");
+        object collector = Activator.CreateInstance(type);
+        type.GetMethod("CreateServiceRef").Invoke(collector, new object[] { "ServiceInstance" });
+        Func<string, object> collect = password => type.GetMethod("Collect").Invoke(collector,
+            new object[] { "https://localhost:" + Port + "/sdk", "administrator", password, "ResourcePool" });
+
+        // A refused login leaves no session, so logging out of it fails.
+        Assert.Throws<TargetInvocationException>(() => collect("wrong password"));
+        Assert.Throws<TargetInvocationException>(() => type.GetMethod("Disconnect").Invoke(collector, null));
+        Assert.NotEmpty((ICollection)collect("vcenter-secret"));
     }
 }

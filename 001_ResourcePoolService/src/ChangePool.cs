@@ -116,11 +116,19 @@ class ChangePool
 	{
 		if (_service != null)
 		{
-			// Logout needs the session manager from _sic, so _sic is cleared only afterwards.
-			_service.Logout(_sic.sessionManager);
-			_service.Dispose();
-			_service = null;
-			_sic = null;
+			// Logout needs the session manager from _sic, so _sic is cleared only afterwards. The
+			// connection is released even when Logout fails; a skipped login has no session to end.
+			try
+			{
+				if (_sic.sessionManager != null)
+					_service.Logout(_sic.sessionManager);
+			}
+			finally
+			{
+				_service.Dispose();
+				_service = null;
+				_sic = null;
+			}
 		}
 	}
 	//Helper class for accepting only SSL certs that pass the platform's validation

@@ -167,10 +167,19 @@ namespace ResourcePoolScheduler
         {
             if (_service != null)
             {
-                _service.Logout(_sic.sessionManager);
-                _service.Dispose();
-                _service = null;
-                _sic = null;
+                // The connection is released even when Logout fails, so a later Collect can
+                // connect again; there is no session to end when the login was skipped.
+                try
+                {
+                    if (_sic.sessionManager != null)
+                        _service.Logout(_sic.sessionManager);
+                }
+                finally
+                {
+                    _service.Dispose();
+                    _service = null;
+                    _sic = null;
+                }
             }
         }
 
