@@ -25,17 +25,20 @@ public class VCenterTests
             + cpuExpand + "</CPUExpandRes><MEMExpandRes>" + memExpand + "</MEMExpandRes></Policy>";
     }
 
-    // Writes the connection to the registry and the policies to RPSPolicy.xml in a fresh working
-    // folder, then runs one timer tick as the started service would.
+    // Writes the connection to the registry and the policies to the RPSPolicy.xml beside the
+    // service's exe, then runs one timer tick as the started service would, from another folder as
+    // a service's current directory is.
     static void Tick(string hostname, string password, params string[] policies)
     {
         RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Selrinor\connection");
         key.SetValue("Hostname", hostname + ":" + Port);
         key.SetValue("Username", "administrator");
         key.SetValue("Password", password);
+        string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RPSPolicy.xml");
+        string shipped = File.ReadAllText(file);
+        File.WriteAllText(file, "<Policies>" + string.Concat(policies) + "</Policies>");
         string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, "RPSPolicy.xml"), "<Policies>" + string.Concat(policies) + "</Policies>");
         string previous = Environment.CurrentDirectory;
         Environment.CurrentDirectory = folder;
         try
@@ -46,6 +49,7 @@ public class VCenterTests
         {
             Environment.CurrentDirectory = previous;
             Directory.Delete(folder, true);
+            File.WriteAllText(file, shipped);
         }
     }
 

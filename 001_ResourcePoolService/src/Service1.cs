@@ -92,9 +92,9 @@ namespace ResourcePoolService
             XmlDocument xmld = new XmlDocument();
             string InstallLocation = Environment.GetEnvironmentVariable("ProgramFiles");
 
-            // A relative path resolves against the process's current directory, not the folder
-            // holding the executable.
-            xmld.Load("RPSPolicy.xml");
+            // Read from the service's base folder, the one holding the executable: a service's
+            // current directory is the system directory.
+            xmld.Load(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RPSPolicy.xml"));
             
             // The eight lists are matched by position, so every Policy must hold all eight
             // elements. A Policy missing one shifts every later entry in that list onto the wrong
