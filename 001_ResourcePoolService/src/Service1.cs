@@ -174,6 +174,7 @@ namespace ResourcePoolService
                     string login_hostname = regKey.GetValue("Hostname").ToString(); ;
                     string login_username = regKey.GetValue("Username").ToString(); ;
                     string login_password = regKey.GetValue("Password").ToString(); ;
+                    regKey.Close();
                     ChangePool rpi = new ChangePool();
                     ArrayList mrefarray = new ArrayList();
 
@@ -185,6 +186,7 @@ namespace ResourcePoolService
                     // The moref picks the pool, and the ResourcePoolName is passed as the name to
                     // apply.
                     mrefarray = (ArrayList)rpi.PoolChange("https://" + login_hostname + "/sdk", login_username, login_password, EntityType, s2, s3, s5, s6, s7, s8);
+                    rpi.Disconnect();
 
                 }
 
