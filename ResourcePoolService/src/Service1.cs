@@ -90,7 +90,6 @@ namespace ResourcePoolService
             ArrayList memer = new ArrayList();
             ArrayList srp = new ArrayList();
             XmlDocument xmld = new XmlDocument();
-            string InstallLocation = Environment.GetEnvironmentVariable("ProgramFiles");
 
             // Read from the service's base folder, the one holding the executable: a service's
             // current directory is the system directory.
@@ -171,12 +170,11 @@ namespace ResourcePoolService
                     // Connection details are read fresh for each matching policy, so registry
                     // changes apply on the next match.
                     Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Selrinor\\connection");
-                    string login_hostname = regKey.GetValue("Hostname").ToString(); ;
-                    string login_username = regKey.GetValue("Username").ToString(); ;
-                    string login_password = regKey.GetValue("Password").ToString(); ;
+                    string login_hostname = regKey.GetValue("Hostname").ToString();
+                    string login_username = regKey.GetValue("Username").ToString();
+                    string login_password = regKey.GetValue("Password").ToString();
                     regKey.Close();
                     ChangePool rpi = new ChangePool();
-                    ArrayList mrefarray = new ArrayList();
 
 
                     string EntityType = "ResourcePool";
@@ -185,7 +183,7 @@ namespace ResourcePoolService
                     rpi.CreateServiceRef("ServiceInstance");
                     // The moref picks the pool, and the ResourcePoolName is passed as the name to
                     // apply.
-                    mrefarray = (ArrayList)rpi.PoolChange("https://" + login_hostname + "/sdk", login_username, login_password, EntityType, s2, s3, s5, s6, s7, s8);
+                    rpi.PoolChange("https://" + login_hostname + "/sdk", login_username, login_password, EntityType, s2, s3, s5, s6, s7, s8);
                     rpi.Disconnect();
 
                 }
