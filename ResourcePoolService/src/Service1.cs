@@ -88,7 +88,7 @@ namespace ResourcePoolService
             ArrayList memshare = new ArrayList();
             ArrayList cpuer = new ArrayList();
             ArrayList memer = new ArrayList();
-            ArrayList srp = new ArrayList();
+            ArrayList policyname = new ArrayList();
             XmlDocument xmld = new XmlDocument();
 
             // Read from the service's base folder, the one holding the executable: a service's
@@ -102,7 +102,7 @@ namespace ResourcePoolService
             {
                 // An empty element has no child node, so reading its value throws.
                 string sel = nd.FirstChild.Value;
-                srp.Add(sel);
+                policyname.Add(sel);
             }
             foreach (XmlNode nd in xmld.DocumentElement.SelectNodes("Policy/ResourcePoolName"))
             {
@@ -157,15 +157,15 @@ namespace ResourcePoolService
                 // twice, e.g. ticks at 10:00:00.5 and 10:00:59.5.
                 if (cvalue == sel)
                 {
-                    string s1 = (string)srp[j - 1];
-                    string s2 = (string)poolname[j-1];
-                    string s3 = (string)moref[j-1];
-                    string s4 = (string)timesetvalue[j-1];
-                    string s5 = (string)cpushare[j-1];
-                    string s6 = (string)memshare[j-1];
-                    string s7 = (string)cpuer[j-1];
-                    string s8 = (string)memer[j-1];
-                    string valuetobedisplayed = s1+" "+s2 + " " + s4 + " " + s5 + " " + s6 + " " + s7 + " " + s8+" "+s3;
+                    string selPolicyName = (string)policyname[j - 1];
+                    string selPoolName = (string)poolname[j-1];
+                    string selMoref = (string)moref[j-1];
+                    string selTime = (string)timesetvalue[j-1];
+                    string selCpuShare = (string)cpushare[j-1];
+                    string selMemShare = (string)memshare[j-1];
+                    string selCpuExpandRes = (string)cpuer[j-1];
+                    string selMemExpandRes = (string)memer[j-1];
+                    string valuetobedisplayed = selPolicyName+" "+selPoolName + " " + selTime + " " + selCpuShare + " " + selMemShare + " " + selCpuExpandRes + " " + selMemExpandRes+" "+selMoref;
 
                     // Connection details are read fresh for each matching policy, so registry
                     // changes apply on the next match.
@@ -183,7 +183,7 @@ namespace ResourcePoolService
                     rpi.CreateServiceRef("ServiceInstance");
                     // The moref picks the pool, and the ResourcePoolName is passed as the name to
                     // apply.
-                    rpi.PoolChange("https://" + login_hostname + "/sdk", login_username, login_password, EntityType, s2, s3, s5, s6, s7, s8);
+                    rpi.PoolChange("https://" + login_hostname + "/sdk", login_username, login_password, EntityType, selPoolName, selMoref, selCpuShare, selMemShare, selCpuExpandRes, selMemExpandRes);
                     rpi.Disconnect();
 
                 }
