@@ -106,11 +106,7 @@ namespace ResourcePoolScheduler
             vftrv.selectSet = new SelectionSpec[] { new SelectionSpec(), vhotrv, vhtrv, vctrv, vvmtrv };
             vftrv.selectSet[0].name = "visitFolders";
 
-            TraversalSpec _traversalSpec = null;
-            _traversalSpec = vftrv;
-
-            PropertySpec[] _propertySpecs = null;
-            _propertySpecs = new PropertySpec[] { new PropertySpec() };
+            PropertySpec[] _propertySpecs = new PropertySpec[] { new PropertySpec() };
             _propertySpecs[0].type = EntityType;
             _propertySpecs[0].all = true;
             _propertySpecs[0].allSpecified = true;
@@ -122,7 +118,7 @@ namespace ResourcePoolScheduler
             // returned.
             _propertyFilterSpec.objectSet[0].obj = _sic.rootFolder;
             _propertyFilterSpec.objectSet[0].skip = false;
-            _propertyFilterSpec.objectSet[0].selectSet = new SelectionSpec[] { _traversalSpec };
+            _propertyFilterSpec.objectSet[0].selectSet = new SelectionSpec[] { vftrv };
 
             ObjectContent[] _retrievedProperties = _service.RetrieveProperties(_propCol, new PropertyFilterSpec[] { _propertyFilterSpec });
             // A null result, meaning nothing matched EntityType, yields an empty list.

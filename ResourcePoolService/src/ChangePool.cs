@@ -32,8 +32,6 @@ class ChangePool
 			Disconnect();
 		}
 
-		ArrayList mrefarray = new ArrayList();
-
 		//Create a service and authenticate the user
 		_service = new VimService();
 		_service.Url = url;
