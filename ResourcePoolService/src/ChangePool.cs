@@ -57,7 +57,7 @@ class ChangePool
 		poolmor.Value = moref;
 
 
-		ResourceConfigSpec pool_cpec = new ResourceConfigSpec();
+		ResourceConfigSpec pool_spec = new ResourceConfigSpec();
 		SharesInfo shares = new SharesInfo();
 		// Shares are only taken from the number when the level is custom.
 		shares.level = SharesLevel.custom;
@@ -65,36 +65,36 @@ class ChangePool
 		SharesInfo mshares = new SharesInfo();
 		mshares.level = SharesLevel.custom;
 		mshares.shares = int.Parse(memshare);
-		ResourceAllocationInfo rais = new ResourceAllocationInfo();
-		ResourceAllocationInfo rais1 = new ResourceAllocationInfo();
-		rais.shares = shares;
-		rais1.shares = mshares;
+		ResourceAllocationInfo cpuAllocation = new ResourceAllocationInfo();
+		ResourceAllocationInfo memAllocation = new ResourceAllocationInfo();
+		cpuAllocation.shares = shares;
+		memAllocation.shares = mshares;
 		if (cpuer == "True")
 		{
-			rais.expandableReservation = true;
+			cpuAllocation.expandableReservation = true;
 			// Without the Specified flag the serializer omits the field, so false would never
 			// reach the server.
-			rais.expandableReservationSpecified = true;
+			cpuAllocation.expandableReservationSpecified = true;
 		}
 		else
 		{
-			rais.expandableReservation = false;
-			rais.expandableReservationSpecified = true;
+			cpuAllocation.expandableReservation = false;
+			cpuAllocation.expandableReservationSpecified = true;
 		}
 		if (memer == "True")
 		{
-			rais1.expandableReservation = true;
-			rais1.expandableReservationSpecified = true;
+			memAllocation.expandableReservation = true;
+			memAllocation.expandableReservationSpecified = true;
 		}
 		else
 		{
-			rais1.expandableReservation = false;
-			rais1.expandableReservationSpecified = true;
+			memAllocation.expandableReservation = false;
+			memAllocation.expandableReservationSpecified = true;
 		}
-		pool_cpec.cpuAllocation = rais;
-		pool_cpec.memoryAllocation = rais1;
+		pool_spec.cpuAllocation = cpuAllocation;
+		pool_spec.memoryAllocation = memAllocation;
 
-		_service.UpdateConfig(poolmor, pool, pool_cpec);
+		_service.UpdateConfig(poolmor, pool, pool_spec);
 
 		// Always returns null, whatever the update did.
 		return null;
